@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Regret.Core.ItemManagement {
+	class UsableItem : Item {
+		public AnimationClip overrideAction;
+	}
+}

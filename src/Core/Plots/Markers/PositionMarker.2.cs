@@ -1,0 +1,7 @@
+using UnityEngine.Timeline;
+
+namespace Regret.Core.Plots.Markers {
+	public class PositionMarker : Marker {
+		public string id;
+	}
+}
