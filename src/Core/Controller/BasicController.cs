@@ -4,6 +4,7 @@ using Regret.Core.SkillManagement;
 using Regret.Core.Data;
 using Regret.Internal.Item;
 using Regret.Core.EffectManagement;
+using Talisman = Regret.Core.EffectManagement.Talisman;
 using System.Data;
 
 namespace Regret.Core.Controller
@@ -84,6 +85,7 @@ namespace Regret.Core.Controller
             {
                 if (inventory.HandItem is Weapon w && w)
                 {
+                    w.UpdateData(t, b, Talisman.CallTime.OnAdd);
                     w.UpdateData(t, b, Talisman.CallTime.Normal);
                 }
             };

@@ -13,7 +13,7 @@ namespace Regret.Core.EffectManagement
         [TextArea]
         public string description;
 
-        public enum Usage { Initiative, Passive, Conditional }
+        public enum Usage { Initiative, Passive, Conditional, OnUse }
         public Usage usage;
         
         [Flags]
@@ -23,7 +23,7 @@ namespace Regret.Core.EffectManagement
         [TextArea]
         public string conditionExpression;
 
-        public enum CallTime { Normal, BeforeAttack, AfterAttack, BeforeBeingAttacked, AfterBeingAttacked }
+        public enum CallTime { Normal, BeforeAttack, AfterAttack, BeforeBeingAttacked, AfterBeingAttacked, OnAdd }
         public CallTime callTime;
         
         public enum EffectiveTarget { Self, Allies, Enemies }

@@ -99,7 +99,7 @@ namespace Regret.Internal.Item {
 
             foreach (JObject grid in array) {
                 _slots.Add (new Slot {
-                    talisman = ItemManifest.instance.Get (grid.Value<uint> ("talisman")) as Talisman,
+                    talisman = grid.Value<uint?> ("talisman") is uint id ? ItemManifest.instance.Get (id) as Talisman : null,
                         interactAngle = grid.Value<uint> ("interactAngle")
                 });
             }

@@ -1,0 +1,7 @@
+using UnityEngine.Playables;
+
+namespace Regret.Core.Plots.Markers {
+	public class JumpMarkerBehaviour : PlayableBehaviour {
+		public string targetMarker;
+	}
+}

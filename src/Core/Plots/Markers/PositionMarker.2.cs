@@ -1,7 +1,0 @@
-using UnityEngine.Timeline;
-
-namespace Regret.Core.Plots.Markers {
-	public class PositionMarker : Marker {
-		public string id;
-	}
-}
