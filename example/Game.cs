@@ -297,7 +297,6 @@ namespace Example {
             var body = go.AddComponent<BoxCollider> ();
             (body.center, body.size) = (new Vector3 (0, 0.9f, 0), new Vector3 (0.6f, 1.8f, 0.6f));
             go.AddComponent<Inventory> ();
-            go.AddComponent<CharacterData> ();
             go.AddComponent<AttackPoseManager> ().poses.AddRange (new[] { "Slash", "Thrust", "Sweep" }.Select (n => new AttackPoseManager.ActionPose { name = n, clip = new AnimationClip { name = n } }));
             var hand = Node ("Hand", go.transform).transform;
             hand.localPosition = new Vector3 (0.2f, 1, 0.3f);
@@ -306,6 +305,8 @@ namespace Example {
             ragdoll.AddComponent<Rigidbody> ();
             var controller = go.AddComponent<T> ();
             (controller.handSlot, controller.root, controller.controllerName) = (hand, ragdoll, name);
+            // Updated after the controller, so the attacks that the controller starts wait for its Update.
+            go.AddComponent<CharacterData> ();
             return controller;
         }
 
