@@ -95,7 +95,8 @@ namespace Example {
         public string Screen () {
             var screen = new StringBuilder ($"[{Time.time:F2} s]\n");
             foreach (var text in Host.Components<Text> ().Where (t => !string.IsNullOrEmpty (t.text))) {
-                screen.AppendLine ($"  {text.name}: {text.text}");
+                var owner = text.transform.parent;
+                screen.AppendLine ($"  {(owner.name == "Background" ? owner.parent.name : owner.name + "/" + text.name)}: {text.text}");
             }
             foreach (var bar in Host.Components<Slider> ()) {
                 screen.AppendLine ($"  {bar.name} bar: {bar.value:F1}/{bar.maxValue:F1}");
