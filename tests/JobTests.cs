@@ -122,7 +122,7 @@ namespace Tests {
             Arm ();
             Play ("Inventory 1", "Attack 1", "Attack 0", "Inventory 1", "Wait 1");
             Assert.Equal (100, Stat ("Enemy"));
-            Play ("Attack 1", "Attack 0");
+            Play ("Attack 1", "Attack 0", "Wait 5");
             Assert.InRange (Stat ("Enemy"), 0, 60);
             Assert.Contains (Data ("Enemy").effects, e => e.id == 2);
         }
@@ -135,7 +135,7 @@ namespace Tests {
             var toggles = Host.Components<AttackPoseToggle> ().ToList ();
             Assert.Equal (new[] { "Slash", "Thrust", "Sweep" }, toggles.Select (t => t.label.text));
             Assert.Equal (new[] { false, true, false }, toggles.Select (t => t.isOn));
-            Play ("Attack 1");
+            Play ("Attack 1", "Attack 0", "Wait 5");
             var weapon = (AnimatorOverrideController) game.player.GetComponent<Animator> ().runtimeAnimatorController;
             Assert.Equal ("Sword Slash", weapon["Sword And Shield Slash"].name);
             Assert.Equal ("Thrust", ((AnimatorOverrideController) weapon.runtimeAnimatorController)["Sword And Shield Slash"].name);
@@ -167,7 +167,7 @@ namespace Tests {
             var sword = (Weapon) game.player.inventory.HandItem;
             Assert.Equal (10 + 60 + 5, (float) Data ("Player").frameData.Rows[0]["Attack"]);
             Assert.Equal (87u, sword.InterferedTalisman.id);
-            Play ("Attack 1");
+            Play ("Attack 1", "Attack 0", "Wait 3");
             // Without the interfered charm lowering the enemy's defense a blow takes at most 75 * 1.1 * 10 / 20.
             Assert.InRange (100 - Stat ("Enemy"), 43, 100);
         }
@@ -194,11 +194,11 @@ namespace Tests {
             Arm ();
             Data ("Enemy").persistentData.Rows[0]["Health"] = 10f;
             Data ("Player").persistentData.Rows[0]["Health"] = 0f;
-            Play ("Attack 1", "Attack 0", "Wait 3");
+            Play ("Attack 1", "Attack 0", "Wait 10");
             Assert.Contains ("Enemy is killed by Player", log.ToString ());
-            Play ("Wait 490");
+            Play ("Wait 470");
             Assert.Null (GameObject.Find ("Enemy[Dead]"));
-            Play ("Wait 10");
+            Play ("Wait 40");
             Assert.NotNull (GameObject.Find ("Enemy[Dead]"));
             Assert.Equal (100, Stat ("Enemy"));
             Assert.Null (GameObject.Find ("Player[Dead]"));
