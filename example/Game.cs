@@ -112,7 +112,7 @@ namespace Example {
             return screen.ToString ();
         }
 
-        /// <summary>Builds the scene and its assets, as the engine would load them.</summary>
+        /// <summary>Builds the scene and its assets, as the engine would load them, and runs its first frame.</summary>
         public static Game Build () {
             Host.Clear ();
             var game = new Game ();
@@ -230,6 +230,7 @@ namespace Example {
 
             UnityEngine.Object.Instantiate (sword.gameObject, new Vector3 (0, 0.05f, 2), Quaternion.identity).name = "Sword";
             UnityEngine.Object.Instantiate (ember.gameObject, new Vector3 (0, 0.05f, 1.2f), Quaternion.identity).name = "Ember Charm";
+            Host.Step ();
             return game;
         }
 

@@ -28,9 +28,7 @@ namespace UnityEngine {
     public class AnimatorOverrideController : RuntimeAnimatorController {
         readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip> ();
 
-        public AnimatorOverrideController (RuntimeAnimatorController controller) => runtimeAnimatorController = controller;
-
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorOverrideController (RuntimeAnimatorController controller) { }
 
         public AnimationClip this[string name] { get => clips.TryGetValue (name, out var clip) ? clip : null; set => clips[name] = value; }
     }

@@ -33,11 +33,7 @@ namespace UnityEngine {
         public Vector3 velocity;
         public bool isKinematic;
 
-        public void AddForce (Vector3 force, ForceMode mode) {
-            if (!isKinematic) {
-                velocity = velocity + force * Time.fixedDeltaTime;
-            }
-        }
+        public void AddForce (Vector3 force, ForceMode mode) => velocity = velocity + force * Time.fixedDeltaTime;
     }
 
     public enum ForceMode { Acceleration }

@@ -16,7 +16,6 @@ namespace Tests {
     public class JobTests : Scene {
         [Fact]
         public void Spawn_builds_the_named_prefab_at_the_placeholder_and_removes_it () {
-            Play ("Wait 1");
             var enemy = GameObject.Find ("Enemy").GetComponent<BasicController> ();
             Assert.Equal ("Enemy", enemy.controllerName);
             Assert.Equal (1.2f, enemy.transform.position.x, 3);
@@ -37,7 +36,6 @@ namespace Tests {
         [Fact]
         public void Jump_on_the_ground_pushes_the_body_up_to_jump_power () {
             var animator = game.player.GetComponent<Animator> ();
-            Play ("Wait 1");
             game.player.transform.position = new Vector3 (0, 0.5f, 0);
             Play ("Wait 1", "Jump 1", "Wait 5");
             Assert.Equal ((0.5f, 0f), (animator.GetFloat ("GroundDistance"), animator.GetFloat ("Jump")));
@@ -129,16 +127,17 @@ namespace Tests {
 
         [Fact]
         public void Attack_pose_picks_the_pose_the_ui_shows_and_an_attack_swaps_in_its_clip () {
-            Arm ();
+            var animator = game.player.GetComponent<Animator> ();
             Play ("AttackPose 2", "AttackPose 9");
             Assert.Equal (1, game.player.attackPoseManager.UsingPose);
             var toggles = Host.Components<AttackPoseToggle> ().ToList ();
             Assert.Equal (new[] { "Slash", "Thrust", "Sweep" }, toggles.Select (t => t.label.text));
             Assert.Equal (new[] { false, true, false }, toggles.Select (t => t.isOn));
+            Play ("Attack 1", "Attack 0");
+            Assert.Equal ("Thrust", ((AnimatorOverrideController) animator.runtimeAnimatorController)["Sword And Shield Slash"].name);
+            Arm ();
             Play ("Attack 1", "Attack 0", "Wait 5");
-            var weapon = (AnimatorOverrideController) game.player.GetComponent<Animator> ().runtimeAnimatorController;
-            Assert.Equal ("Sword Slash", weapon["Sword And Shield Slash"].name);
-            Assert.Equal ("Thrust", ((AnimatorOverrideController) weapon.runtimeAnimatorController)["Sword And Shield Slash"].name);
+            Assert.Equal ("Sword Slash", ((AnimatorOverrideController) animator.runtimeAnimatorController)["Sword And Shield Slash"].name);
         }
 
         [Fact]

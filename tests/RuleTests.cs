@@ -60,7 +60,6 @@ namespace Tests {
 
         [Fact]
         public void A_charm_on_the_enemy_changes_the_target_when_attacking_and_the_attacker_when_attacked () {
-            Play ("Wait 1");
             var sunder = TalismanManifest.instance.Get (87);
             var builtin = Data ("Player").builtinData;
             (builtin.Rows[0]["Target"], builtin.Rows[0]["Attacker"]) = ("Enemy", "Merchant");
@@ -89,7 +88,6 @@ namespace Tests {
 
         [Fact]
         public void A_store_sells_only_with_stock_and_money_and_drops_sold_out_goods () {
-            Play ("Wait 1");
             var store = game.merchant.storeAsset;
             var good = new StoreAsset.Good { item = ItemManifest.instance.Get (4), count = 1, price = 300 };
             store.sales = new List<StoreAsset.Good> { good };
@@ -121,7 +119,6 @@ namespace Tests {
 
         [Fact]
         public void With_no_ground_below_a_character_dies_after_fall_to_death_time () {
-            Play ("Wait 1");
             game.player.transform.position = new Vector3 (100, 0, 0);
             Play ("Wait 240");
             Assert.False (Data ("Player").isDead);
@@ -131,7 +128,6 @@ namespace Tests {
 
         [Fact]
         public void The_dialogue_selection_is_pulled_back_to_the_last_line_and_stops_at_zero () {
-            Play ("Wait 1");
             var lines = new[] { new Dialogue { dialogueText = "a" }, new Dialogue { dialogueText = "b" } };
             Play ("Navigate 0 -1", "Navigate 0 -1", "Navigate 0 -1");
             Assert.Equal (1, game.plotUI.SetDialogue ("You", lines, true));
