@@ -198,7 +198,7 @@ namespace Example {
 
             var player = UnityEngine.Object.Instantiate (playerPrefab.gameObject).GetComponent<PlayerController> ();
             player.name = "Player";
-            (ui.inventory, store.controller, poseUI.attackPoseManager) = (player.inventory = player.GetComponent<Inventory> (), player, player.GetComponent<AttackPoseManager> ());
+            (ui.inventory, store.controller, poseUI.attackPoseManager) = (player.GetComponent<Inventory> (), player, player.GetComponent<AttackPoseManager> ());
             Button (storeScreen, "Close", player.CloseStore);
 
             var status = Node ("Status", canvas).AddComponent<StatusUI> ();
@@ -327,8 +327,6 @@ namespace Example {
             var label = Label ("Text", Node ("Background", go.transform));
             if (toggle is InventoryToggle entry) {
                 entry.label = label;
-            } else {
-                label.text = name;
             }
             if (parent == null) {
                 Host.MakeAsset (go);
