@@ -323,11 +323,8 @@ namespace Example {
         /// <summary>A toggle with its label at Background/Text; with no parent, a template asset.</summary>
         static T Entry<T> (Transform parent, string name = "Entry") where T : Toggle {
             var go = Node (name, parent);
+            Label ("Text", Node ("Background", go.transform));
             var toggle = go.AddComponent<T> ();
-            var label = Label ("Text", Node ("Background", go.transform));
-            if (toggle is InventoryToggle entry) {
-                entry.label = label;
-            }
             if (parent == null) {
                 Host.MakeAsset (go);
             }

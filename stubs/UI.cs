@@ -31,6 +31,8 @@ namespace UnityEngine.UI {
             }
         }
 
+        protected virtual void Awake () { }
+
         protected virtual void Start () { }
     }
 

@@ -1,5 +1,5 @@
 /*
- * Toggle that finds its label Text at the child path Background/Text on start.
+ * Toggle that finds its label Text at the child path Background/Text on awake, so a fresh clone has it.
  */
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -8,8 +8,8 @@ using UnityEngine;
 namespace Regret.Internal.UI {
     public class InventoryToggle : Toggle {
         public Text label;
-        protected override void Start () {
-            base.Start ();
+        protected override void Awake () {
+            base.Awake ();
             label = this.transform.Find ("Background").Find ("Text").GetComponent<Text> ();
         }
     }
