@@ -113,6 +113,10 @@ namespace Tests {
             }
             ember.Interact (game.player);
             Assert.Equal (new[] { ember }, inventory.items);
+            var bag = new GameObject ("Bag").AddComponent<Inventory> ();
+            bag.items.Add (sword);
+            bag.PutInHand (sword);
+            Assert.Same (sword, bag.HandItem);
         }
 
         [Fact]

@@ -58,7 +58,11 @@ namespace Regret.Core.ItemManagement {
 		private Item handItem;
 		public Item HandItem {
 			get => handItem;
-			set => ChangeHandItemEvent?.Invoke(handItem, handItem = value);
+			set {
+				var oldItem = handItem;
+				handItem = value;
+				ChangeHandItemEvent?.Invoke(oldItem, value);
+			}
 		}
 
 		public IEnumerator<Item> GetEnumerator() {
