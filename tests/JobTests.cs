@@ -182,9 +182,11 @@ namespace Tests {
             Data ("Player").persistentData.Rows[0]["Health"] = 5f;
             Play ("Wait 1");
             Assert.Equal (5, status.healthBar.value);
-            Play ("Click Test Effect", "Wait 3");
+            Play ("Click Test Effect", "Wait 1");
+            Assert.True (Stat ("Player") == 0 && Data ("Player").isDead);
+            Play ("Wait 1");
             Assert.Equal (0, status.healthBar.value);
-            Assert.True (Data ("Player").isDead && status.deathInfo.activeSelf);
+            Assert.True (status.deathInfo.activeSelf);
             Assert.Empty (game.player.inventory);
             Assert.Null (GameObject.Find ("Sword").transform.parent);
             Assert.False (game.player.GetComponent<Animator> ().enabled || game.player.GetComponent<Collider> ().enabled);
@@ -270,6 +272,7 @@ namespace Tests {
             var other = new DataTable ("Other");
             other.Columns.Add ("Attack", typeof (float));
             other.Columns.Add ("Bonus", typeof (float));
+            other.Columns.Add ("Health", typeof (float));
             other.Rows.Add (20f, 5f);
             stats.MergeRow (other, 0);
             Assert.Equal (new object[] { 100f, 20f, 5f }, new[] { "Health", "Attack", "Bonus" }.Select (c => stats.Rows[0][c]));

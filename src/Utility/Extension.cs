@@ -10,8 +10,8 @@ using UnityEngine;
 namespace Regret.Utility {
     public static class Extension {
         /// <summary>
-        /// Copies row number row of oth into the same row of ori, first adding any columns ori
-        /// lacks with oth's column type, so both tables need that row. It then logs oth as XML.
+        /// Copies the filled cells of row number row of oth into the same row of ori, first adding any
+        /// columns ori lacks with oth's column type, so both tables need that row. It then logs oth as XML.
         /// </summary>
         public static void MergeRow (this DataTable ori, DataTable oth, int row) {
             foreach (DataColumn column in oth.Columns) {
@@ -19,7 +19,7 @@ namespace Regret.Utility {
                     ori.Columns.Add (column.ColumnName, column.DataType);
                 }
 
-                if (oth.Rows[row][column] != null) {
+                if (!oth.Rows[row].IsNull (column)) {
                     ori.Rows[row][column.ColumnName] = oth.Rows[row][column];
                 }
             }

@@ -154,7 +154,7 @@ namespace Regret.Core.Data
 
             OnDyingEvent?.Invoke(frameData, builtinData);
 
-            return (float)persistentData.Rows[0]["Health"] <= 0;
+            return (float)frameData.Rows[0]["Health"] <= 0;
         }
 
         IEnumerator Die()
