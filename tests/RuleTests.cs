@@ -69,6 +69,13 @@ namespace Tests {
             sunder.UpdateData (Data ("Player").frameData, builtin, Temp (), Charm.CallTime.AfterBeingAttacked);
             Assert.Equal (5f, Data ("Merchant").frameData.Rows[0]["Defense"]);
             Assert.Equal (10f, Data ("Player").frameData.Rows[0]["Defense"]);
+            builtin.Rows[0]["Attacker"] = "Nobody";
+            sunder.UpdateData (Data ("Player").frameData, builtin, Temp (), Charm.CallTime.AfterBeingAttacked);
+            (builtin.Rows[0]["Target"], sunder.usage) = (System.DBNull.Value, Charm.Usage.Initiative);
+            sunder.UpdateData (Data ("Player").frameData, builtin, Temp (), Charm.CallTime.Normal);
+            sunder.effectiveTarget = Charm.EffectiveTarget.Allies;
+            sunder.UpdateData (Data ("Player").frameData, builtin, Temp (), Charm.CallTime.AfterBeingAttacked);
+            Assert.Equal (10f, Data ("Player").frameData.Rows[0]["Defense"]);
         }
 
         [Fact]

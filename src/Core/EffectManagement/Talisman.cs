@@ -51,6 +51,7 @@ namespace Regret.Core.EffectManagement
             if (!CalcTempData(data, tempData, callTime)) { return; }
             
             DataTable targetData = ResolveTarget(data, builtin, callTime);
+            if (targetData == null) { return; }
             targetData.MergeRow(tempData, 0);
             
             UpdateData(targetData, callTime);
@@ -98,17 +99,17 @@ namespace Regret.Core.EffectManagement
             {
                 if (usage == Usage.Initiative)
                 {
-                    return Core.Data.CharacterData.Find((string)builtin.Rows[0]["Target"]).frameData;
+                    return Core.Data.CharacterData.Find(builtin.Rows[0]["Target"] as string)?.frameData;
                 }
 
                 if (callTime == CallTime.BeforeAttack || callTime == CallTime.AfterAttack)
                 {
-                    return Core.Data.CharacterData.Find((string)builtin.Rows[0]["Target"]).frameData;
+                    return Core.Data.CharacterData.Find(builtin.Rows[0]["Target"] as string)?.frameData;
                 }
                 
                 if (callTime == CallTime.BeforeBeingAttacked || callTime == CallTime.AfterBeingAttacked)
                 {
-                    return Core.Data.CharacterData.Find((string)builtin.Rows[0]["Attacker"]).frameData;
+                    return Core.Data.CharacterData.Find((string)builtin.Rows[0]["Attacker"])?.frameData;
                 }
             }
             
