@@ -21,7 +21,7 @@ namespace Regret.Core {
         void Update () { }
 
         public static void Build (string type) {
-            // Uses an all-default position and rotation.
+            // Uses the origin and no rotation.
             Build (type, FactoryParameters.none);
         }
 
@@ -36,7 +36,7 @@ namespace Regret.Core {
         public struct FactoryParameters {
             public Vector3 position;
             public Quaternion rotation;
-            public static FactoryParameters none;
+            public static FactoryParameters none = new FactoryParameters { rotation = Quaternion.identity };
         }
     }
 

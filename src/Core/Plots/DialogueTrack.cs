@@ -92,7 +92,7 @@ namespace Regret.Core.Plots {
         /// matches, or -1 if none matches.
         /// </summary>
         public double GetPositionMarker (string id) {
-            foreach (var marker in ((TimelineAsset) director.playableAsset).markerTrack.GetMarkers ())
+            foreach (var marker in ((TimelineAsset) director.playableAsset).markerTrack?.GetMarkers () ?? new IMarker[0])
                 if (marker is Markers.PositionMarker && ((Markers.PositionMarker) marker).id == id) {
                     return marker.time;
                 }

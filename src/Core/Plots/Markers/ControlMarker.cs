@@ -75,7 +75,7 @@ namespace Regret.Core.Plots.Markers {
         }
 
         public double GetPositionMarker (string id) {
-            foreach (var marker in ((TimelineAsset) director.playableAsset).markerTrack.GetMarkers ())
+            foreach (var marker in ((TimelineAsset) director.playableAsset).markerTrack?.GetMarkers () ?? new IMarker[0])
                 if (marker is PositionMarker && ((PositionMarker) marker).id == id) {
                     return marker.time;
                 }
