@@ -20,7 +20,7 @@ namespace Regret.Core.Data
         // Calculating data
         public DataTable frameData;
         
-        bool isInUpdateLoop = false;
+        volatile bool isInUpdateLoop = false;
         
         // State
         public bool isDying;
