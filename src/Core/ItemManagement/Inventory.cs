@@ -20,11 +20,11 @@ namespace Regret.Core.ItemManagement {
 		}
 
 		public void GetItem(uint id) {
-			var im = ItemManifest.instance.Get(id);
-			if (!im)
+			var item = ItemManifest.instance.Get(id);
+			if (!item)
 				return;
-			im = Instantiate(im.gameObject).GetComponent<Item>();
-			GetItem(im);
+			item = Instantiate(item.gameObject).GetComponent<Item>();
+			GetItem(item);
 		}
 
 		public void GetItem(Item item) {
@@ -81,12 +81,12 @@ namespace Regret.Core.ItemManagement {
 
 		private bool isEnumerating = false;
 
-		public bool Remove(Item tgr) {
-			if (items.Contains(tgr)) {
-				_Remove(tgr);
+		public bool Remove(Item item) {
+			if (items.Contains(item)) {
+				_Remove(item);
 				return true;
 			}
-			if(HandItem == tgr) {
+			if(HandItem == item) {
 				HandItem = null;
 				return true;
 			}
@@ -95,8 +95,8 @@ namespace Regret.Core.ItemManagement {
 
 		private Queue<Item> deleted;
 
-		private void _Remove(Item tgr) {
-			deleted.Enqueue(tgr);
+		private void _Remove(Item item) {
+			deleted.Enqueue(item);
 		}
 		private void LateUpdate() {
 			while(deleted.Count > 0) {

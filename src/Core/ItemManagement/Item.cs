@@ -41,11 +41,11 @@ namespace Regret.Core.ItemManagement {
 
 		protected string ResolveTarget(CharacterData data) {
 			if(other) {
-				var tgr = other.gameObject.name;
+				var target = other.gameObject.name;
 				other = null;
-				var cdata = CharacterData.Find(tgr);
+				var cdata = CharacterData.Find(target);
 				if (cdata && cdata != data) {
-					return tgr;
+					return target;
 				}
 			}
 			return null;
@@ -62,10 +62,10 @@ namespace Regret.Core.ItemManagement {
 		public void OverrideClip(Animator animator) {
 			if (!attackActionOverride)
 				return;
-			var rac = new AnimatorOverrideController(animator.runtimeAnimatorController);
-			rac["Sword And Shield Slash"] = attackActionOverride;
+			var overrideController = new AnimatorOverrideController(animator.runtimeAnimatorController);
+			overrideController["Sword And Shield Slash"] = attackActionOverride;
 			animator.runtimeAnimatorController = null;
-			animator.runtimeAnimatorController = rac;
+			animator.runtimeAnimatorController = overrideController;
 		}
 
 		public void Interact(PlayerController controller) {
