@@ -21,8 +21,8 @@ namespace Regret.Core.Controller
         protected Animator m_Animator;
         protected Rigidbody m_Rigidbody;
 
-        protected Vector2 mv;
-        protected Vector2 mvc;
+        protected Vector2 moveInput;
+        protected Vector2 smoothedMove;
         protected bool sprint, jump, interact, attack;
         public float jumpPower = 4f, groundedCheckDistance = 0.1f, fallToDeathTime = 5f;
 
@@ -193,9 +193,9 @@ namespace Regret.Core.Controller
             CalcGroundDistance();
             HandleJump();
 
-            mvc = Vector2.Lerp(mvc, mv * (sprint ? 2 : 1), 0.1f);
-            m_Animator.SetFloat("InX", mvc.x);
-            m_Animator.SetFloat("InY", mvc.y);
+            smoothedMove = Vector2.Lerp(smoothedMove, moveInput * (sprint ? 2 : 1), 0.1f);
+            m_Animator.SetFloat("InX", smoothedMove.x);
+            m_Animator.SetFloat("InY", smoothedMove.y);
         }
         
         protected virtual void OnAnimatorMove()
@@ -218,7 +218,7 @@ namespace Regret.Core.Controller
 
         public virtual PlayerController InteractingController { get; set; }
 
-        float t;
+        float fallTime;
         
         void CalcGroundDistance()
         {
@@ -232,13 +232,13 @@ namespace Regret.Core.Controller
             }
             if (distance == 10000)
             {
-                t += Time.fixedDeltaTime;
+                fallTime += Time.fixedDeltaTime;
             }
             else
             {
-                t = 0;
+                fallTime = 0;
             }
-            if (t > fallToDeathTime)
+            if (fallTime > fallToDeathTime)
             {
                 characterData.Kill();
             }

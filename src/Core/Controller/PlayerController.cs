@@ -72,7 +72,7 @@ namespace Regret.Core.Controller
         #region Input System Callbacks
         public void OnMove(InputAction.CallbackContext context)
         {
-            mv = context.ReadValue<Vector2>();
+            moveInput = context.ReadValue<Vector2>();
         }
 
         public void OnJump(InputAction.CallbackContext context)
