@@ -10,23 +10,23 @@ using UnityEngine;
 namespace Regret.Utility {
     public static class Extension {
         /// <summary>
-        /// Copies the filled cells of row number row of oth into the same row of ori, first adding any
-        /// columns ori lacks with oth's column type, so both tables need that row. It then logs oth as XML.
+        /// Copies the filled cells of row number row of other into the same row of table, first adding any
+        /// columns table lacks with other's column type, so both tables need that row. It then logs other as XML.
         /// </summary>
-        public static void MergeRow (this DataTable ori, DataTable oth, int row) {
-            foreach (DataColumn column in oth.Columns) {
-                if (!ori.Columns.Contains (column.ColumnName)) {
-                    ori.Columns.Add (column.ColumnName, column.DataType);
+        public static void MergeRow (this DataTable table, DataTable other, int row) {
+            foreach (DataColumn column in other.Columns) {
+                if (!table.Columns.Contains (column.ColumnName)) {
+                    table.Columns.Add (column.ColumnName, column.DataType);
                 }
 
-                if (!oth.Rows[row].IsNull (column)) {
-                    ori.Rows[row][column.ColumnName] = oth.Rows[row][column];
+                if (!other.Rows[row].IsNull (column)) {
+                    table.Rows[row][column.ColumnName] = other.Rows[row][column];
                 }
             }
 
             var writer = new StringWriter ();
 
-            oth.WriteXml (writer);
+            other.WriteXml (writer);
 
             Debug.Log (writer);
         }
