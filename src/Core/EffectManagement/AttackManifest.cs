@@ -20,9 +20,9 @@ namespace Regret.Core.EffectManagement
             
             public string expression;
 
-            public Assignment(string tga)
+            public Assignment(string targetAttribute)
             {
-                targetAttribute = tga;
+                this.targetAttribute = targetAttribute;
                 expression = "";
             }
         }
