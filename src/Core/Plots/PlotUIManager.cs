@@ -16,7 +16,7 @@ namespace Regret.Core.Plots {
         public GameObject dialogueBase;
         public Text speaker, dialogue;
 
-        int selectedComment;
+        int selectedDialogue;
         public int SetDialogue (string speaker, Dialogue[] dialogues, bool isPlayer) {
             dialogueBase.SetActive (true);
 
@@ -25,24 +25,24 @@ namespace Regret.Core.Plots {
             dialogue.text = "";
 
             // Pulls a selection that is past the end back to the last line. For example, 3 lines
-            // with selectedComment 5 gives 2.
-            if (selectedComment >= dialogues.Length) {
-                selectedComment = dialogues.Length - 1;
+            // with selectedDialogue 5 gives 2.
+            if (selectedDialogue >= dialogues.Length) {
+                selectedDialogue = dialogues.Length - 1;
             }
 
             if (isPlayer) {
                 for (int i = 0; i < dialogues.Length; i++) {
-                    if (i == selectedComment) {
+                    if (i == selectedDialogue) {
                         dialogue.text += $"<color=#000066>{dialogues[i].dialogueText}</color>\n";
                     } else {
                         dialogue.text += $"{dialogues[i].dialogueText}\n";
                     }
                 }
             } else {
-                dialogue.text = dialogues[selectedComment].dialogueText;
+                dialogue.text = dialogues[selectedDialogue].dialogueText;
             }
 
-            return selectedComment;
+            return selectedDialogue;
         }
 
         void Start () {
@@ -63,11 +63,11 @@ namespace Regret.Core.Plots {
             // Down raises the index without a limit and relies on the clamp in SetDialogue, while
             // up stops at 0.
             if (values.y < 0) {
-                selectedComment++;
+                selectedDialogue++;
             }
 
-            if (values.y > 0 && selectedComment > 0) {
-                selectedComment--;
+            if (values.y > 0 && selectedDialogue > 0) {
+                selectedDialogue--;
             }
         }
     }
