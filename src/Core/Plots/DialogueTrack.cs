@@ -30,8 +30,7 @@ namespace Regret.Core.Plots {
             template.speaker = speaker;
             template.dialogues = dialogues;
             template.isPlayer = isPlayer;
-            var playable = ScriptPlayable<DialogueBehaviour>.Create (graph, template, 0);
-            return playable;
+            return ScriptPlayable<DialogueBehaviour>.Create (graph, template, 0);
         }
 
         DialogueBehaviour template = new DialogueBehaviour ();

@@ -17,8 +17,6 @@ namespace Regret.Core.Plots.Markers {
         public override Playable CreateTrackMixer (PlayableGraph graph, GameObject go, int inputCount) {
             var mixer = ScriptPlayable<ControlMarkerTrackMixer>.Create (graph, inputCount);
 
-            var behaviour = mixer.GetBehaviour ();
-
             foreach (var clip in GetClips ()) {
                 if (clip.asset is JumpMarkerAsset) {
                     // The editor label is the pointing-hand sign followed by the target marker id.
