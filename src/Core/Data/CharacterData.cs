@@ -143,7 +143,7 @@ namespace Regret.Core.Data
                 StartCoroutine(Die());
             }
             
-            persistentData.Rows[0]["Health"] = (float)frameData.Rows[0]["Health"];
+            persistentData.Rows[0]["Health"] = frameData.Rows[0]["Health"];
             
             frameData.Dispose();
         }

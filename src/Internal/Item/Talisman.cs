@@ -22,7 +22,7 @@ namespace Regret.Internal.Item {
         }
 
         public override Core.ItemManagement.Item OnDeserialize (JObject serialized) {
-            var item = (base.OnDeserialize (serialized)) as Talisman;
+            var item = base.OnDeserialize (serialized) as Talisman;
 
             item.talisman = TalismanManifest.instance.Get (serialized.Value<uint> ("talisman"));
             return item;

@@ -91,7 +91,7 @@ namespace Regret.Internal.Item {
         }
 
         public override Core.ItemManagement.Item OnDeserialize (JObject serialized) {
-            var item = (base.OnDeserialize (serialized)) as Weapon;
+            var item = base.OnDeserialize (serialized) as Weapon;
 
             var array = serialized.Value<JArray> ("slots");
 
