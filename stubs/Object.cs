@@ -127,13 +127,12 @@ namespace UnityEngine {
     public class Transform : Component {
         Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform> ();
-        Quaternion local = Quaternion.identity;
 
         public Transform parent => parentTransform;
 
         public Vector3 localPosition { get; set; }
 
-        public Quaternion localRotation { get => local; set => local = value.x == 0 && value.y == 0 && value.z == 0 && value.w == 0 ? Quaternion.identity : value; }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
         public Vector3 position {
             get => parent ? parent.position + parent.rotation * localPosition : localPosition;
